@@ -7,19 +7,12 @@ using Xunit;
 
 public class PartTests
 {
-    const float FrameTime = 0.02f;
-
     static Transform Node(string name, Transform parent, Vector3 localPosition)
     {
         Transform node = new GameObject(name).transform;
         node.SetParent(parent);
         node.localPosition = localPosition;
         return node;
-    }
-
-    static void RunToEnd()
-    {
-        while (Engine.Step(FrameTime)) { }
     }
 
     // A controller that the engine does not start, for the members that need no Start.
@@ -138,13 +131,13 @@ public class PartTests
         Transform part = Node("Phoi", null, new Vector3(7f, 7f, 7f));
 
         yas.StartCoroutine(yas.MoveObject(part, from, to, 0.5f));
-        RunToEnd();
+        CellTests.RunWatching();
         Assert.True(Vector3.Distance(part.position, to.position) < 1e-5f);
         Assert.True(Quaternion.Angle(part.rotation, to.rotation) < 0.1f);
         Assert.False(part == null);
 
         yas.StartCoroutine(yas.MoveObject(part, to, from, 0.5f, true));
-        RunToEnd();
+        CellTests.RunWatching();
         Assert.True(part == null);
     }
 
@@ -157,7 +150,7 @@ public class PartTests
         yas.EndEffectorA = Node("EndEffectorA", joint, Vector3.zero);
         yas.armAnimator = yas.gameObject.AddComponent<Animator>();
 
-        Engine.Step(FrameTime);
+        Engine.Step(CellScene.FrameTime);
 
         Assert.False(yas.enabled);
     }
