@@ -460,14 +460,14 @@ public class Robot2Controller : MonoBehaviour
         StartCoroutine(Part1Routine());
         // The returned Task is not awaited, so this line does not pause the coroutine.
         System.Threading.Tasks.Task.Delay(1000);
-        // IsPart2Done stays true when the queue is empty, because the flag is cleared just before
-        // that check returns early.
-        IsPart2Done = false;
-
+        // IsPart2Done stays true when the queue is empty, because the flag is cleared only after
+        // that check, past its early return.
         if (phoiQueue.Count == 0)
         {
             yield break;
         }
+
+        IsPart2Done = false;
 
         Transform phoi1 = phoiQueue.Dequeue();
         // Queued conveyor parts may be inactive, so the part is shown before it moves. The part is

@@ -83,7 +83,7 @@ public class CellTests
     }
 
     [Fact]
-    public void YasCycle_PutsPartAtTarget42AndCopyAtTarget8_RailBackHome()
+    public void YasCycle_PutsPartAtTarget42AndCopyAtTarget8_RailBackHome_NoConveyorPartLeavesPart2Done()
     {
         Robot2Controller yas = StartedCellWithoutManager().yas;
         Transform part = new GameObject("Phoi").transform;
@@ -97,5 +97,6 @@ public class CellTests
         Assert.True(Vector3.Distance(last[copy], yas.target8.position) < 0.03f);
         Assert.True(part == null && copy == null);
         Assert.True(Vector3.Distance(yas.LinearBase.position, yas.LinearHome.position) < 1e-4f);
+        Assert.True(yas.IsPart2Done);
     }
 }
