@@ -12,7 +12,7 @@ public class CellTests
     internal static Dictionary<Transform, Vector3> RunWatching(params Func<Transform>[] watched)
     {
         const int MaxFrames = 20000;
-        var lastPositions = new Dictionary<Transform, Vector3>(ReferenceEqualityComparer.Instance);
+        var lastPositions = new Dictionary<Transform, Vector3>();
         int frames = 0;
         do
         {

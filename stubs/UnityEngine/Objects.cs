@@ -16,7 +16,8 @@ namespace UnityEngine
             set => objectName = value;
         }
 
-        // A copy of the part's object at the given pose, named as the engine names it.
+        // A copy of a Transform's object (the scripts copy Transforms) at the given pose, named as the
+        // engine names its copies.
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             Transform source = (Transform)(Object)original;
