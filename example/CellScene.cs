@@ -79,7 +79,8 @@ public static class CellScene
         };
     }
 
-    static Transform Node(string name, Transform parent, Vector3 localPosition)
+    // An empty object under `parent` (null: the scene root) at `localPosition`.
+    public static Transform Node(string name, Transform parent, Vector3 localPosition)
     {
         Transform node = new GameObject(name).transform;
         node.SetParent(parent);

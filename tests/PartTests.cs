@@ -7,14 +7,6 @@ using Xunit;
 
 public class PartTests
 {
-    static Transform Node(string name, Transform parent, Vector3 localPosition)
-    {
-        Transform node = new GameObject(name).transform;
-        node.SetParent(parent);
-        node.localPosition = localPosition;
-        return node;
-    }
-
     // A controller that the engine does not start, for the members that need no Start.
     static Robot2Controller IdleYas()
     {
@@ -26,10 +18,10 @@ public class PartTests
     [Fact]
     public void SolveIK_BringsThreeJointArmToReachableFrame_AndNoJointsGiveEmptyResult()
     {
-        Transform waist = Node("J1", null, Vector3.zero);
-        Transform shoulder = Node("J2", waist, new Vector3(0f, 0.5f, 0f));
-        Transform elbow = Node("J3", shoulder, new Vector3(0f, 0.5f, 0f));
-        Transform tip = Node("EE", elbow, new Vector3(0f, 0f, 0.5f));
+        Transform waist = CellScene.Node("J1", null, Vector3.zero);
+        Transform shoulder = CellScene.Node("J2", waist, new Vector3(0f, 0.5f, 0f));
+        Transform elbow = CellScene.Node("J3", shoulder, new Vector3(0f, 0.5f, 0f));
+        Transform tip = CellScene.Node("EE", elbow, new Vector3(0f, 0f, 0.5f));
         var joints = new[]
         {
             new RobotJoint { JointTransform = waist, Axis = RobotJoint.RotationAxis.Y },
@@ -56,7 +48,7 @@ public class PartTests
     [Fact]
     public void RobotJoint_SetValue_ClampsToLimitsAndTurnsAboutItsAxisFromInitPose()
     {
-        Transform t = Node("J", null, Vector3.zero);
+        Transform t = CellScene.Node("J", null, Vector3.zero);
         t.localRotation = Quaternion.AngleAxis(90f, Vector3.up);
         var joint = new RobotJoint { JointTransform = t, Axis = RobotJoint.RotationAxis.X, MinLimit = -90f, MaxLimit = 90f };
         joint.Init();
@@ -91,8 +83,8 @@ public class PartTests
     public void PickDropHandler_AttachedPartFollowsEffector_DetachedPartStays()
     {
         var handler = new RobotController.PickDropHandler();
-        Transform effector = Node("EE", null, Vector3.zero);
-        Transform part = Node("Phoi", null, new Vector3(0f, 0f, 1f));
+        Transform effector = CellScene.Node("EE", null, Vector3.zero);
+        Transform part = CellScene.Node("Phoi", null, new Vector3(0f, 0f, 1f));
 
         handler.AttachObjToAmr(effector, part);
         Assert.Equal(0f, Vector3.Distance(part.position, new Vector3(0f, 0f, 1f)));
@@ -108,9 +100,9 @@ public class PartTests
     public void EnqueuePhoi_PutsPartAtTarget3AndQueuesIt_NullIsNotQueued()
     {
         Robot2Controller yas = IdleYas();
-        yas.target3 = Node("target3", null, new Vector3(1f, 0.5f, 0f));
-        Transform holder = Node("holder", null, Vector3.zero);
-        Transform part = Node("Phoi", holder, new Vector3(0f, 2f, 0f));
+        yas.target3 = CellScene.Node("target3", null, new Vector3(1f, 0.5f, 0f));
+        Transform holder = CellScene.Node("holder", null, Vector3.zero);
+        Transform part = CellScene.Node("Phoi", holder, new Vector3(0f, 2f, 0f));
 
         yas.EnqueuePhoi(null);
         Assert.False(yas.HasPhoiAtTarget3());
@@ -125,10 +117,10 @@ public class PartTests
     public void MoveObject_EndsOnTargetPose_AndDestroysWhenAsked()
     {
         Robot2Controller yas = IdleYas();
-        Transform from = Node("from", null, Vector3.zero);
-        Transform to = Node("to", null, new Vector3(0f, 1f, 0f));
+        Transform from = CellScene.Node("from", null, Vector3.zero);
+        Transform to = CellScene.Node("to", null, new Vector3(0f, 1f, 0f));
         to.rotation = Quaternion.AngleAxis(90f, Vector3.up);
-        Transform part = Node("Phoi", null, new Vector3(7f, 7f, 7f));
+        Transform part = CellScene.Node("Phoi", null, new Vector3(7f, 7f, 7f));
 
         yas.StartCoroutine(yas.MoveObject(part, from, to, 0.5f));
         CellTests.RunWatching();
@@ -145,9 +137,9 @@ public class PartTests
     public void Robot2Controller_StartWithoutEndEffectorB_DisablesItself()
     {
         var yas = new GameObject("yas").AddComponent<Robot2Controller>();
-        Transform joint = Node("J1", yas.transform, Vector3.zero);
+        Transform joint = CellScene.Node("J1", yas.transform, Vector3.zero);
         yas.Joints = new[] { new RobotJoint { JointTransform = joint } };
-        yas.EndEffectorA = Node("EndEffectorA", joint, Vector3.zero);
+        yas.EndEffectorA = CellScene.Node("EndEffectorA", joint, Vector3.zero);
         yas.armAnimator = yas.gameObject.AddComponent<Animator>();
 
         Engine.Step(CellScene.FrameTime);
