@@ -343,7 +343,7 @@ public class Robot2Controller : MonoBehaviour
 
         steps.Add(new Step(StepType.Move, EffectorType.B)
         {
-            Path = planner.GeneratePath(homeB.FrameAtZero, liftF22, Steps).ToArray()
+            Path = planner.GeneratePath(homeB.FrameAtAngles, liftF22, Steps).ToArray()
         });
         steps.Add(new Step(StepType.Move, EffectorType.B)
         {

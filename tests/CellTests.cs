@@ -86,17 +86,31 @@ public class CellTests
     public void YasCycle_PutsPartAtTarget42AndCopyAtTarget8_RailBackHome_NoConveyorPartLeavesPart2Done()
     {
         Robot2Controller yas = StartedCellWithoutManager().yas;
+        // A home pose away from the zero angles, which the arm keeps when the rail moves.
+        yas.Joints[1].SetValue(30f);
+        yas.Joints[2].SetValue(60f);
+        yas.Joints[4].SetValue(-90f);
         Transform part = new GameObject("Phoi").transform;
         yas.EnqueuePhoi(part);
 
         yas.StartCoroutine(yas.RunStepsExternal());
         Transform copy = yas.currentPhoiFromAbbB;
-        Dictionary<Transform, Vector3> last = RunWatching(() => part, () => copy);
+        Vector3 tipB = yas.EndEffectorB.position;
+        // The third watch records gripper B's largest move in one frame and watches no object.
+        float largestStepB = 0f;
+        Dictionary<Transform, Vector3> last = RunWatching(() => part, () => copy, () =>
+        {
+            largestStepB = Math.Max(largestStepB, Vector3.Distance(tipB, yas.EndEffectorB.position));
+            tipB = yas.EndEffectorB.position;
+            return null;
+        });
 
         Assert.True(Vector3.Distance(last[part], yas.target42.position) < 0.03f);
         Assert.True(Vector3.Distance(last[copy], yas.target8.position) < 0.03f);
         Assert.True(part == null && copy == null);
         Assert.True(Vector3.Distance(yas.LinearBase.position, yas.LinearHome.position) < 1e-4f);
         Assert.True(yas.IsPart2Done);
+        // Gripper B sets off from the home pose at linearTarget4, so its tip never jumps in a frame.
+        Assert.True(largestStepB < 0.05f);
     }
 }
