@@ -177,8 +177,8 @@ public class Robot2Controller : MonoBehaviour
                     break;
 
                 case StepType.Detach:
-                    DA();
-                    DB();
+                    DestroyPhoiA();
+                    DestroyPhoiB();
                     break;
 
                 case StepType.CustomAction:
@@ -236,7 +236,7 @@ public class Robot2Controller : MonoBehaviour
             Debug.Log($"[DetachA] Tháo {currentPhoiFromAbbA.name} khỏi EndEffectorA");
         }
     }
-    private void DA()
+    private void DestroyPhoiA()
     {
         if (currentPhoiFromAbbA != null)
             Destroy(currentPhoiFromAbbA.gameObject);
@@ -263,7 +263,7 @@ public class Robot2Controller : MonoBehaviour
             Debug.Log($"[DetachB] Tháo và Destroy {currentPhoiFromAbbB.name}");
         }
     }
-    private void DB()
+    private void DestroyPhoiB()
     {
         if (currentPhoiFromAbbB != null)
             Destroy(currentPhoiFromAbbB.gameObject);
