@@ -224,7 +224,7 @@ public class Robot2Controller : MonoBehaviour
             return;
         }
 
-        pickDropHandler.AttachObjToAmr(EndEffectorA.transform, currentPhoiFromAbbA);
+        pickDropHandler.AttachObjToArm(EndEffectorA.transform, currentPhoiFromAbbA);
         Debug.Log($"[AttachA] {currentPhoiFromAbbA.name} gắn vào EndEffectorA");
     }
 
@@ -251,7 +251,7 @@ public class Robot2Controller : MonoBehaviour
         }
 
         // Attach vào EndEffectorB
-        pickDropHandler.AttachObjToAmr(EndEffectorB.transform, currentPhoiFromAbbB);
+        pickDropHandler.AttachObjToArm(EndEffectorB.transform, currentPhoiFromAbbB);
         Debug.Log($"[AttachB] {currentPhoiFromAbbB.name} gắn vào EndEffectorB");
     }
     private void HandleDetachB()

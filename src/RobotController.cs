@@ -66,7 +66,7 @@ public class RobotController : MonoBehaviour
         yield return StartCoroutine(DoMove(pickPosition + lift, grip));
         yield return StartCoroutine(DoMove(pickPosition, grip));
         yield return StartCoroutine(pickDropHandler.PlayPick(this));
-        pickDropHandler.AttachObjToAmr(EndEffector, phoi);
+        pickDropHandler.AttachObjToArm(EndEffector, phoi);
         Debug.Log($"[ABB] {phoi.name} gắn vào EndEffector");
         yield return StartCoroutine(DoMove(pickPosition + lift, grip));
 
@@ -122,7 +122,7 @@ public class RobotController : MonoBehaviour
         }
 
         // Gắn vật vào end effector, giữ nguyên tư thế world, để vật đi theo tay
-        public void AttachObjToAmr(Transform effector, Transform obj)
+        public void AttachObjToArm(Transform effector, Transform obj)
         {
             obj.SetParent(effector);
         }

@@ -86,7 +86,7 @@ public class PartTests
         Transform effector = CellScene.Node("EE", null, Vector3.zero);
         Transform part = CellScene.Node("Phoi", null, new Vector3(0f, 0f, 1f));
 
-        handler.AttachObjToAmr(effector, part);
+        handler.AttachObjToArm(effector, part);
         Assert.Equal(0f, Vector3.Distance(part.position, new Vector3(0f, 0f, 1f)));
         effector.SetPositionAndRotation(new Vector3(2f, 0f, 0f), Quaternion.AngleAxis(90f, Vector3.up));
         Assert.True(Vector3.Distance(part.position, new Vector3(3f, 0f, 0f)) < 1e-5f);
