@@ -224,7 +224,7 @@ public class Robot2Controller : MonoBehaviour
             return;
         }
 
-        pickDropHandler.AttachObjToArm(EndEffectorA.transform, currentPhoiFromAbbA);
+        pickDropHandler.AttachObjToArm(EndEffectorA, currentPhoiFromAbbA);
         Debug.Log($"[AttachA] {currentPhoiFromAbbA.name} gắn vào EndEffectorA");
     }
 
@@ -251,7 +251,7 @@ public class Robot2Controller : MonoBehaviour
         }
 
         // Attach vào EndEffectorB
-        pickDropHandler.AttachObjToArm(EndEffectorB.transform, currentPhoiFromAbbB);
+        pickDropHandler.AttachObjToArm(EndEffectorB, currentPhoiFromAbbB);
         Debug.Log($"[AttachB] {currentPhoiFromAbbB.name} gắn vào EndEffectorB");
     }
     private void HandleDetachB()
@@ -526,12 +526,11 @@ public class Robot2Controller : MonoBehaviour
             // the extra joints unchanged.
             for (int j = 0; j < Joints.Length && j < sim.Length; j++)
             {
-                float targetVal = sim[j];
                 // Each path frame moves every joint only ApplyAlpha of the way toward the IK
                 // answer. With 0.35, a 10° gap closes to 6.5° and then 4.2°. The arm therefore
                 // lags the planned path, and it may not reach the final frame exactly unless a
                 // hold step repeats that frame.
-                float applied = Mathf.Lerp(lastAppliedAngles[j], targetVal, ApplyAlpha);
+                float applied = Mathf.Lerp(lastAppliedAngles[j], sim[j], ApplyAlpha);
                 lastAppliedAngles[j] = applied;
                 Joints[j].SetValue(applied);
             }
