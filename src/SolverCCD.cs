@@ -102,10 +102,9 @@ public class SolverCCD
                 if (float.IsNaN(deg) || Mathf.Abs(deg) < 1e-4f) continue;
 
                 // chiếu sai số xoay lên trục xoay của khớp hiện tại
-                float signal = Mathf.Sign(Vector3.Dot(axis, axisWorld));
-                float delta = Mathf.Clamp(deg * signal, -5f, 5f); // giới hạn bước xoay
-                float wristStep = WristMaxStepDegrees;
-                float clampedDelta = Mathf.Clamp(delta, -wristStep, wristStep);
+                float sign = Mathf.Sign(Vector3.Dot(axis, axisWorld));
+                float delta = Mathf.Clamp(deg * sign, -5f, 5f); // giới hạn bước xoay
+                float clampedDelta = Mathf.Clamp(delta, -WristMaxStepDegrees, WristMaxStepDegrees);
 
                 float curVal = Joints[i].GetValue();
                 float desired = curVal + clampedDelta;
